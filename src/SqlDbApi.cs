@@ -183,10 +183,8 @@ namespace SQLiteDbApi
             {
                 try
                 {
-                    // Only whether the query runs matters here; the count it returns is not
-                    // examined, so a readable file with zero tables still counts as having
-                    // schemas.
-                    ExecuteNonQuery(command);
+                    // A readable file with zero tables has no schemas.
+                    return Convert.ToInt64(ExecuteScalar(command), CultureInfo.InvariantCulture) == 0;
                 }
                 catch (SQLiteException err)
                 {
@@ -195,8 +193,6 @@ namespace SQLiteDbApi
                     // missing schemas rather than rethrown.
                     return true;
                 }
-
-                return false;
             }
         }
 
@@ -222,9 +218,11 @@ namespace SQLiteDbApi
             {
                 OpenDatabase();
                 command.Connection = _connection;
-                // The finally block still closes and disposes the connection once the reader is
-                // returned.
-                return command.ExecuteReader();
+                // The rows are read into a table, so the reader still reads after the finally
+                // block closes and disposes the connection.
+                DataTable table = new DataTable();
+                table.Load(command.ExecuteReader());
+                return table.CreateDataReader();
             }
             finally
             {
