@@ -65,25 +65,31 @@ namespace SQLiteDbApi
         /// <param name="scriptFileFullPath">File containing SQLite commands to create the database tables, indexes, and default data.</param>
         private void OpenDatabaseExecuteFileClose(string scriptFileFullPath)
         {
-            // open database
-            OpenDatabase();
-            // read the text from the script file
-            string sql = File.ReadAllText(scriptFileFullPath);
-            // apply multiple sql commands
-            using (DbTransaction transaction = _connection.BeginTransaction())
+            try
             {
-                // The whole script is sent as one command so all of its statements run inside the
-                // single transaction; if any statement throws, Commit is skipped and disposing the
-                // transaction rolls back.
-                using (DbCommand command = new SQLiteCommand(sql, _connection as SQLiteConnection))
+                // open database
+                OpenDatabase();
+                // read the text from the script file
+                string sql = File.ReadAllText(scriptFileFullPath);
+                // apply multiple sql commands
+                using (DbTransaction transaction = _connection.BeginTransaction())
                 {
-                    command.ExecuteNonQuery();
+                    // The whole script is sent as one command so all of its statements run inside the
+                    // single transaction; if any statement throws, Commit is skipped and disposing the
+                    // transaction rolls back.
+                    using (DbCommand command = new SQLiteCommand(sql, _connection as SQLiteConnection))
+                    {
+                        command.ExecuteNonQuery();
 
-                    transaction.Commit();
+                        transaction.Commit();
+                    }
                 }
             }
-            // close database
-            CloseDatabase();
+            finally
+            {
+                // close database, also when the script is missing or a statement fails
+                CloseDatabase();
+            }
         }
         #endregion Implementation
 
