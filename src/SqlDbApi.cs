@@ -108,13 +108,11 @@ namespace SQLiteDbApi
         /// <returns>Application defined connection string.</returns>
         private string GetConnectionString()
         {
-            string dataSource;
-            dataSource = _connectionSettings.DatabasePath;
             // Invariant culture keeps the Pooling boolean formatted as True or False regardless of
             // the machine's locale.
             return String.Format(CultureInfo.InvariantCulture,
-                /* 0 */ "Data Source={0};User ID={1}; Password={2}; Pooling={3}",
-                /* 0 */ dataSource,
+                "Data Source={0};User ID={1}; Password={2}; Pooling={3}",
+                /* 0 */ _connectionSettings.DatabasePath,
                 /* 1 */ _connectionSettings.UserName,
                 /* 2 */ _connectionSettings.Password,
                 /* 3 */ _connectionSettings.Pooling);
