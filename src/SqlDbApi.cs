@@ -265,7 +265,7 @@ namespace SQLiteDbApi
 
             // Null only when the factory gave no adapter; an exception from Open or Fill
             // propagates after the connection is closed.
-            return (dataSet);
+            return dataSet;
         }
 
         public object ExecuteScalar(DbCommand command)
